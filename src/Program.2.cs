@@ -25,7 +25,7 @@ namespace Updatedemo
                     // The process is matched by name, and the .vshost name covers a copy hosted by
                     // the Visual Studio debugger.
                     Process[] ps = Process.GetProcesses(); //结束程序名
-                    for (int i = 1; i <= ps.Length - 1; i++)
+                    for (int i = 0; i <= ps.Length - 1; i++)
                     {
                         if (ps[i].ProcessName == "HSPET.vshost")
                         {
@@ -41,7 +41,7 @@ namespace Updatedemo
                     // overwritten.
                     Thread.Sleep(500);
                     Process[] pss = Process.GetProcesses(); //结束HSPET程序名
-                    for (int i = 1; i <= pss.Length - 1; i++)
+                    for (int i = 0; i <= pss.Length - 1; i++)
                     {
                         if (pss[i].ProcessName== "HSPET.vshost")
                         {
@@ -63,7 +63,7 @@ namespace Updatedemo
                     if (Directory.Exists(UpData.Silentpath))
                     {
                         Process[] ps = Process.GetProcesses(); //结束程序名
-                        for (int i = 1; i <= ps.Length - 1; i++)
+                        for (int i = 0; i <= ps.Length - 1; i++)
                         {
                             if (ps[i].ProcessName == "HSPET.vshost")
                             {
@@ -98,7 +98,7 @@ namespace Updatedemo
                     else
                     {
                         Process[] ps = Process.GetProcesses(); //结束程序名
-                        for (int i = 1; i <= ps.Length - 1; i++)
+                        for (int i = 0; i <= ps.Length - 1; i++)
                         {
                             if (ps[i].ProcessName == "HSPET.vshost")
                             {
@@ -111,7 +111,7 @@ namespace Updatedemo
                         }
                         Thread.Sleep(500);
                         Process[] pss = Process.GetProcesses(); //结束HSPET程序名
-                        for (int i = 1; i <= pss.Length - 1; i++)
+                        for (int i = 0; i <= pss.Length - 1; i++)
                         {
                             if (pss[i].ProcessName == "HSPET.vshost")
                             {

@@ -1,10 +1,10 @@
 /*
  * Runs an update in one of two modes, chosen by whether the SilentTemp folder exists. Silent mode
- * copies each staged subfolder's files into matching folders under the working directory, then the
- * stage's root files into the working directory, and then deletes the stage. Otherwise it kills
- * HSPET processes, backs up the working tree into Backups, and copies UpdateTemp over the tree.
- * It then deletes both temporary folders and restarts HSPET.exe. Every copy loop reads UpData's
- * static PathDir list, which GetDirs fills just before it.
+ * copies the stage's root files and each subfolder's files into the working directory and then
+ * deletes the stage. Otherwise it kills HSPET processes, backs up the working tree into Backups,
+ * and copies UpdateTemp over the tree. It then deletes both temporary folders and restarts
+ * HSPET.exe. Every copy loop reads UpData's static PathDir list, which GetDirs fills just before
+ * it.
  */
 using System;
 using System.IO;
@@ -47,8 +47,8 @@ namespace Updatedemo
                 upData.CopyFiles(UpData.Silentpath, "./");
                 
                     DirectoryInfo tdirInfo = new DirectoryInfo(UpData.Silentpath);
-                    // The stage is deleted recursively only after every listed folder and the
-                    // root files have been copied.
+                    // The stage is deleted recursively only after every listed folder has been
+                    // copied.
                     tdirInfo.Delete(true);
             
             }

@@ -126,9 +126,8 @@ namespace Updatedemo
                         bool isDir = Directory.Exists(UpData.Backupspath);
                         if (!isDir)
                         {
-                            DirectoryInfo DIR = Directory.CreateDirectory(UpData.Backupspath);
+                            Directory.CreateDirectory(UpData.Backupspath);
                         }
-                        DirectoryInfo TempDir = new DirectoryInfo(UpData.Backupspath);//获取删除目标目录对象
                         Console.WriteLine(UpData.Backupspath);
                         //备份更新程序
                         UpData upp = new UpData();

@@ -103,11 +103,8 @@ namespace Updatedemo
                 if (!isExisit)
                 {
                     //创建如果不存在，Backups文件夹，作为备份
-                    DirectoryInfo tdirInfo = Directory.CreateDirectory(UpData.Backupspath);
+                    Directory.CreateDirectory(UpData.Backupspath);
                 }
-
-                //新备份文件夹
-                DirectoryInfo FabanInfo = new DirectoryInfo(UpData.Backupspath);
 
                 Console.WriteLine(UpData.Backupspath);
 

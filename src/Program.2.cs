@@ -82,15 +82,15 @@ namespace Updatedemo
                         foreach (string item in UpData.PathDir)
                         {
                             int count = item.IndexOf(UpData.Silentpath);   //查找文件目录位置 
-                            // 12 is the length of "./SilentTemp". For example, "./SilentTemp\sub"
+                            // For example, "./SilentTemp\sub" without the stage's name
                             // becomes "\sub" and is copied to ".\sub".
-                            string Filepath = item.Substring(count + 12); //去掉 ./SilentTemp 
+                            string Filepath = item.Substring(count + UpData.Silentpath.Length); //去掉 ./SilentTemp 
                             string ToPath ="."+ Filepath;  //设置目标路径
                             up.CopyFiles(item, ToPath);
                         }
                         // The subfolder loop copies only files inside subfolders, so the staging
                         // root's own files are copied here.
-                        up.CopyFiles("./SilentTemp", "./"); //把Temp目录里面的文件复制到程序文件目录
+                        up.CopyFiles(UpData.Silentpath, "./"); //把Temp目录里面的文件复制到程序文件目录
                         DirectoryInfo di = new DirectoryInfo(UpData.Silentpath);
                         // This branch never restarts the application.
                         di.Delete(true);  //删除Temp文件目录
@@ -159,9 +159,9 @@ namespace Updatedemo
                         foreach (string item in UpData.PathDir)
                         {
                             int count = item.IndexOf(UpData.Pathtemp); //查找文件目录位置 
-                            // 12 is the length of "./UpdateTemp", which gives the same mapping as
+                            // Cutting off "./UpdateTemp" gives the same mapping as
                             // the silent path.
-                            string Filepath = item.Substring(count + 12); //去掉 ./UpdateTemp 
+                            string Filepath = item.Substring(count + UpData.Pathtemp.Length); //去掉 ./UpdateTemp 
                             string ToPath = "." + Filepath;  //设置目标路径
                             upp.CopyFiles(item, ToPath);
                         }

@@ -152,10 +152,10 @@ namespace Updatedemo
                 foreach (string sr in UpData.PathDir)
                 {
 
-                        // 12 is the length of ./UpdateTemp, so ./UpdateTemp\lib gives \lib and
+                        // With ./UpdateTemp cut off, ./UpdateTemp\lib gives \lib and
                         // then .\lib.
                         int zznum = sr.IndexOf("./UpdateTemp");
-                        string rpath = sr.Substring(zznum + 12);//此处剔除“./UpdateTemp”开始位置的字符，只要/.../FaBan名字
+                        string rpath = sr.Substring(zznum + UpData.Pathtemp.Length);//此处剔除“./UpdateTemp”开始位置的字符，只要/.../FaBan名字
                         string namestr = "." + rpath;//此处组合成 ./FaBan名字
 
                         upData.CopyFiles(sr, namestr);

@@ -131,7 +131,7 @@ namespace Updatedemo
                         Console.WriteLine(UpData.Backupspath);
                         //备份更新程序
                         UpData upp = new UpData();
-                        upp.GetDirs(UpData.Temppath);//获取程序目录
+                        upp.GetDirs(UpData.Programpath);//获取程序目录
                         // The root is added so that files directly in the program folder are also
                         // backed up.
                         UpData.PathDir.Add("./");

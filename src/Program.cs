@@ -110,7 +110,7 @@ namespace Updatedemo
 
                 UpData upData = new UpData();
                 //首现读取更目录中的所有文件夹，并写入PathDir
-                upData.GetDirs(UpData.Temppath);
+                upData.GetDirs(UpData.Programpath);
                 //添加根目录，因为GetDirs不会读取根目录
                 UpData.PathDir.Add("./");
 

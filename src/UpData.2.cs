@@ -8,7 +8,7 @@ namespace Updatedemo
     /// </summary>
     class UpData
     {
-        public static string Temppath="./"; //程序文件路径
+        public static string Programpath="./"; //程序文件路径
         public static string Backupspath = "./Backups";  //备份地址
         public static string Silentpath = "./SilentTemp";    //静默更新地址
         public static string Pathtemp = "./UpdateTemp"; //更新文件路径

@@ -16,7 +16,7 @@ namespace Updatedemo
         /// <summary>
         /// This is the root scanned for the backup; the root itself is never added by GetDirs.
         /// </summary>
-        public static string Temppath = "./";
+        public static string Programpath = "./";
         public static string Backupspath = "./Backups";
         public static string Silentpath = "./SilentTemp";
 

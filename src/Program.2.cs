@@ -81,10 +81,10 @@ namespace Updatedemo
                         up.GetDirs(UpData.Silentpath);//获取静默更新（Temp）目录
                         foreach (string item in UpData.PathDir)
                         {
-                            int count = item.IndexOf(UpData.Silentpath);   //查找文件目录位置 
+                            int index = item.IndexOf(UpData.Silentpath);   //查找文件目录位置 
                             // For example, "./SilentTemp\sub" without the stage's name
                             // becomes "\sub" and is copied to ".\sub".
-                            string Filepath = item.Substring(count + UpData.Silentpath.Length); //去掉 ./SilentTemp 
+                            string Filepath = item.Substring(index + UpData.Silentpath.Length); //去掉 ./SilentTemp 
                             string ToPath ="."+ Filepath;  //设置目标路径
                             up.CopyFiles(item, ToPath);
                         }
@@ -137,10 +137,10 @@ namespace Updatedemo
                         UpData.PathDir.Add("./");
                         foreach (string item in UpData.PathDir)
                         {
-                            int count = item.IndexOf("."); //查找文件目录位置 
+                            int index = item.IndexOf("."); //查找文件目录位置 
                             // IndexOf finds the leading dot, so "./sub" becomes "/sub" and the
                             // target is "./Backups/sub". The root "./" gives "./Backups/".
-                            string Filepath = item.Substring(count + 1); //去掉 .Backups\ 
+                            string Filepath = item.Substring(index + 1); //去掉 .Backups\ 
                             string ToPath = UpData.Backupspath + Filepath;  //设置目标路径
                             upp.CopyFiles(item, ToPath);
                         }
@@ -158,10 +158,10 @@ namespace Updatedemo
                         upp.GetDirs(UpData.Pathtemp);//获取程序目录
                         foreach (string item in UpData.PathDir)
                         {
-                            int count = item.IndexOf(UpData.Pathtemp); //查找文件目录位置 
+                            int index = item.IndexOf(UpData.Pathtemp); //查找文件目录位置 
                             // Cutting off "./UpdateTemp" gives the same mapping as
                             // the silent path.
-                            string Filepath = item.Substring(count + UpData.Pathtemp.Length); //去掉 ./UpdateTemp 
+                            string Filepath = item.Substring(index + UpData.Pathtemp.Length); //去掉 ./UpdateTemp 
                             string ToPath = "." + Filepath;  //设置目标路径
                             upp.CopyFiles(item, ToPath);
                         }

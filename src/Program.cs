@@ -37,8 +37,8 @@ namespace Updatedemo
                      // GetDirs returns paths that begin with the scanned root, so the root is
                      // found at index 0 and cut off. For example, ./SilentTemp\lib becomes \lib
                      // and then .\lib under the working directory.
-                     int zznum = pathto.IndexOf(UpData.Silentpath);
-                    string rpath = pathto.Substring(zznum + UpData.Silentpath.Length);			
+                     int index = pathto.IndexOf(UpData.Silentpath);
+                    string rpath = pathto.Substring(index + UpData.Silentpath.Length);			
                     string namestr = "." + rpath;
                     upData.CopyFiles(pathto, namestr);
 
@@ -99,8 +99,8 @@ namespace Updatedemo
                 }
 
 
-                bool isExisit = Directory.Exists(UpData.Backupspath);
-                if (!isExisit)
+                bool backupsExist = Directory.Exists(UpData.Backupspath);
+                if (!backupsExist)
                 {
                     //创建如果不存在，Backups文件夹，作为备份
                     Directory.CreateDirectory(UpData.Backupspath);
@@ -121,8 +121,8 @@ namespace Updatedemo
                     // For ./lib the first dot is at index 0, which gives /lib and then
                     // ./Backups/lib. The root entry ./ maps to ./Backups/. Because the scan starts
                     // at ./, UpdateTemp is backed up as well.
-                    int numl = pathto.IndexOf(".");
-                    string rpath = pathto.Substring(numl + 1);//此处剔除“.”开始位置的字符，只要../FaBan的名字
+                    int index = pathto.IndexOf(".");
+                    string rpath = pathto.Substring(index + 1);//此处剔除“.”开始位置的字符，只要../FaBan的名字
                     string namestr = UpData.Backupspath + rpath;//此处组合成 ./Backups/FaBan名字
 
                     //复制文件
@@ -134,12 +134,12 @@ namespace Updatedemo
                 UpData.PathDir.Clear();//清除以前的数据，因为后面还要读取./UpdateTemp中的文件夹信息
 			
                 //扫描是否有更新文件
-                bool isExis = Directory.Exists(UpData.Pathtemp);
+                bool updateExists = Directory.Exists(UpData.Pathtemp);
 
 
                 // With no update folder the run ends here, so the backup stays in place and HSPET
                 // is not restarted.
-                if (!isExis)
+                if (!updateExists)
                 {
 				
                     return;
@@ -154,8 +154,8 @@ namespace Updatedemo
 
                         // With ./UpdateTemp cut off, ./UpdateTemp\lib gives \lib and
                         // then .\lib.
-                        int zznum = sr.IndexOf("./UpdateTemp");
-                        string rpath = sr.Substring(zznum + UpData.Pathtemp.Length);//此处剔除“./UpdateTemp”开始位置的字符，只要/.../FaBan名字
+                        int index = sr.IndexOf("./UpdateTemp");
+                        string rpath = sr.Substring(index + UpData.Pathtemp.Length);//此处剔除“./UpdateTemp”开始位置的字符，只要/.../FaBan名字
                         string namestr = "." + rpath;//此处组合成 ./FaBan名字
 
                         upData.CopyFiles(sr, namestr);

@@ -85,11 +85,11 @@ namespace Updatedemo
             for (int i = 0; i < strarrFile.Length; i++)
             {
                 
-                string FileDirctory = strarrFile[i];//取得数组中的值
+                string SourceFile = strarrFile[i];//取得数组中的值
                 //复制文件方法需要获取文件名
                 //File.Copy(文件名， 目标文件夹路径 + “/” + 文件名, 是否替换)
                 //Path.GetFileName(获取文件名)
-                File.Copy(FileDirctory, ToPath + "/" + Path.GetFileName(FileDirctory), true);
+                File.Copy(SourceFile, ToPath + "/" + Path.GetFileName(SourceFile), true);
                 
             }
 
